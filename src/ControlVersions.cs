@@ -2,7 +2,7 @@ namespace ChromeleonDownloader
 {
     public enum ExportType
     {
-        All, Chromatograms
+        All, Chromatograms, Report, msData
     }
 
     enum Unit
