@@ -95,9 +95,10 @@ namespace ChromeleonDownloader
             // A missing credentials block becomes empty username, password and role rather than
             // null, so later code can read them without a null check.
             config.UserCredentials = config.CustomConfig.UserCredentials == null ? new UserCredentials(string.Empty, string.Empty, string.Empty) : new UserCredentials(config.CustomConfig.UserCredentials.Username, config.CustomConfig.UserCredentials.Password, config.CustomConfig.UserCredentials.Role);
-            // Only an empty value or "chromatograms" in any case selects Chromatograms; every
-            // other string, including misspellings, selects Report.
-            config.ExportType = string.IsNullOrEmpty(config.CustomConfig.ExportType) || config.CustomConfig.ExportType.ToLower() == "chromatograms" ? ExportType.Chromatograms : ExportType.Report;
+            // Only an empty value or "chromatograms" in any case selects Chromatograms, and
+            // "msdata" in any case selects msData; every other string, including misspellings,
+            // selects Report.
+            config.ExportType = string.IsNullOrEmpty(config.CustomConfig.ExportType) || config.CustomConfig.ExportType.ToLower() == "chromatograms" ? ExportType.Chromatograms : config.CustomConfig.ExportType.ToLower() == "msdata" ? ExportType.msData : ExportType.Report;
             config.InjectionCustomFields = config.CustomConfig.InjectionCustomFields;
         }
 

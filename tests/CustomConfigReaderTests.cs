@@ -51,6 +51,7 @@ namespace ChromeleonDownloader.Tests
         public void ExportTypeNamesMapInAnyCase()
         {
             Assert.Equal(ExportType.Chromatograms, LoadJson("{ \"injection_uri\": \"chrom://host/x\", \"output_folder\": \"out\", \"export_type\": \"ChromaTograms\" }").ExportType);
+            Assert.Equal(ExportType.msData, LoadJson("{ \"injection_uri\": \"chrom://host/x\", \"output_folder\": \"out\", \"export_type\": \"MsData\" }").ExportType);
             Assert.Equal(ExportType.Report, LoadJson("{ \"injection_uri\": \"chrom://host/x\", \"output_folder\": \"out\", \"export_type\": \"all\" }").ExportType);
         }
 
