@@ -11,7 +11,7 @@ namespace Thermo.Chromeleon.Sdk.Common
 {
     public static class CmSdk
     {
-        public static readonly string DataFolderVariable = "SDK_DATA_FOLDER";
+        private const string DataFolderVariable = "SDK_DATA_FOLDER";
 
         public static Logon Logon { get; } = new Logon();
 
