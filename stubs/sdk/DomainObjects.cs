@@ -215,7 +215,7 @@ namespace Thermo.Chromeleon.Sdk.DomainObjects
 
         public CustomFieldCollection(Dictionary<string, string> fields)
         {
-            this.fields = fields ?? new Dictionary<string, string>();
+            this.fields = fields;
         }
 
         public IEnumerator<ICustomField> GetEnumerator()
