@@ -282,12 +282,12 @@ namespace ChromeleonDownloader
             Log.Information("Exporting trace {0} to {1} ...", trace.ToString(), fi.Name);
             using (System.IO.StreamWriter csv = new System.IO.StreamWriter(filename))
             {
-                // Writes one "x,y" line per point with five decimals and no header. An empty point
-                // list gives an empty file.
+                // Writes one "x,y" line per point with five decimals, a dot as decimal separator
+                // whatever the locale, and no header. An empty point list gives an empty file.
                 for (var i = 0; i < dataPoints.Count; i++)
                 {
-                    var x = dataPoints[i].X.ToString("F5", System.Globalization.CultureInfo.CurrentCulture);
-                    var y = dataPoints[i].Y.ToString("F5", System.Globalization.CultureInfo.CurrentCulture);
+                    var x = dataPoints[i].X.ToString("F5", System.Globalization.CultureInfo.InvariantCulture);
+                    var y = dataPoints[i].Y.ToString("F5", System.Globalization.CultureInfo.InvariantCulture);
                     csv.WriteLine(x + "," + y);
                 }
             }

@@ -35,6 +35,10 @@ namespace ChromeleonDownloader.Tests
                     Assert.Contains(Path.Combine(run.OutputFolder, file), run.Output);
                 }
                 Assert.Equal("0.01000,0.15000", File.ReadAllLines(Path.Combine(run.OutputFolder, "Blank_1_1-UV_VIS_1-254nm.csv"))[1]);
+                // A locale with a decimal comma writes the same trace file.
+                run.Variables["LC_ALL"] = "de_DE.UTF-8";
+                Assert.Equal(0, run.Run("-c", run.WriteSettings()));
+                Assert.Equal("0.01000,0.15000", File.ReadAllLines(Path.Combine(run.OutputFolder, "Blank_1_1-UV_VIS_1-254nm.csv"))[1]);
                 var tsv = File.ReadAllText(Path.Combine(run.OutputFolder, "Blank_1_1.tsv"));
                 Assert.Contains("Sequence.Study\tStability 12M", tsv);
                 Assert.Contains("Injection.Batch\tB-001", tsv);
