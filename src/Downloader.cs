@@ -280,7 +280,9 @@ namespace ChromeleonDownloader
         {
             var fi = new FileInfo(filename);
             Log.Information("Exporting trace {0} to {1} ...", trace.ToString(), fi.Name);
-            using (System.IO.StreamWriter csv = new System.IO.StreamWriter(filename))
+            // CreateNew fails for a name that an earlier trace of this export already took, so
+            // that trace's file is not overwritten.
+            using (System.IO.StreamWriter csv = new System.IO.StreamWriter(new FileStream(filename, FileMode.CreateNew)))
             {
                 // Writes one "x,y" line per point with five decimals, a dot as decimal separator
                 // whatever the locale, and no header. An empty point list gives an empty file.
@@ -375,12 +377,12 @@ namespace ChromeleonDownloader
             {
                 var trace = Converters.FromThermoSignalMetaData(signal.Metadata);
                 var filename = MakeTraceFileName(trace, injectionBase, TempOutputDir);
-                StoreTraceFileInfo(filename, trace);
-                // A failing write is logged and the loop goes on, so one bad trace does not stop
-                // the rest.
+                // A failing write is logged, the trace is not recorded and the loop goes on, so one
+                // bad trace does not stop the rest.
                 try
                 {
                     SaveTraceFile(filename, trace, signal.DataPoints);
+                    StoreTraceFileInfo(filename, trace);
                 }
                 catch (Exception ex)
                 {
