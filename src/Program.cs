@@ -59,8 +59,8 @@ namespace ChromeleonDownloader
 
         /// <summary>
         /// Exactly one of the two arguments must be given. Example mode writes a sample settings
-        /// file and returns its settings, and standard mode loads the given file. Either way the
-        /// output and exec folders must exist, or an ArgumentException is thrown.
+        /// file and returns its settings, and standard mode loads the given file. In standard mode
+        /// the output and exec folders must exist, or an ArgumentException is thrown.
         /// </summary>
         private static CustomConfigReader ReadArguments(string[] args)
         {
@@ -117,11 +117,12 @@ namespace ChromeleonDownloader
             {
                 if (Directory.Exists(argExampleConfigFileFolder))
                 {
-                    // The sample settings point at an output folder that may not exist here, so
-                    // writing a sample can still end in the output folder check below.
+                    // The sample settings point at an output folder that may not exist here, so the
+                    // folder checks below are only for standard mode.
                     config = new CustomConfigReader(new Uri("chrom://workstation.example/ChromeleonLocal/ExampleProject/210518_TMS_00423/210518_TMS_00423.seq/795.smp"), new DirectoryInfo("V:/Chromeleon Downloader"), new DirectoryInfo(CustomConfigReader.DefaultExecPath), string.Empty, string.Empty, string.Empty, ExportType.All, new List<string>(), true);
 
                     config.SaveToFile(Path.Combine(argExampleConfigFileFolder, "JalveVo-Chromeleon-Downloader-Sample-Config.json"));
+                    return config;
                 }
                 else
                 {

@@ -12,8 +12,8 @@ namespace ChromeleonDownloader.Tests
         {
             using (var run = new ExeRun())
             {
-                // The sample's output folder doesn't exist here, so the run ends in 10.
-                Assert.Equal(10, run.Run("-e", run.Folder));
+                // The sample's output folder doesn't exist here, which only a download needs.
+                Assert.Equal(0, run.Run("-e", run.Folder));
                 var config = CustomConfigReader.Load(Path.Combine(run.Folder, "JalveVo-Chromeleon-Downloader-Sample-Config.json"));
                 Assert.Equal("chrom", config.InjectionUri.Scheme);
                 Assert.Equal("V:/Chromeleon Downloader", config.OutputFolder.ToString());
