@@ -39,10 +39,8 @@ namespace ChromeleonDownloader
 
         public override string ToString()
         {
-            // The format string has no closing parenthesis, so output ends after the unit, such as
-            // "Unit: min".
             return string.Format(
-                "Axis (Min: {0}, Max {1}, Quantity: {2}, Unit: {3}",
+                "Axis (Min: {0}, Max: {1}, Quantity: {2}, Unit: {3})",
                 Min, Max, Quantity, OriginalUnit);
         }
     }
