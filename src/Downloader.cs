@@ -463,10 +463,10 @@ namespace ChromeleonDownloader
                 {
                     if (child is IMsRawItem)
                     {
-                        var basMs = child as IMsRawItem;
+                        var msRawItem = child as IMsRawItem;
                         using (System.IO.BinaryWriter bw = new System.IO.BinaryWriter(File.Open(filename + ".raw", FileMode.Create)))
                         {
-                            basMs.WriteBinaryDataTo(bw);
+                            msRawItem.WriteBinaryDataTo(bw);
                             // This is set only after WriteBinaryDataTo returns, so a throwing
                             // write records no RawFileInfo.
                             hasMsData = true;
@@ -523,20 +523,20 @@ namespace ChromeleonDownloader
         /// Takes only public instance properties of simple type. A null value is stored as null,
         /// and FieldsToString later writes it as empty.
         /// </summary>
-        private SortedDictionary<string, string> publicProperties(object propHolder)
+        private SortedDictionary<string, string> PublicProperties(object propHolder)
         {
             var result = new SortedDictionary<string, string>();
-            PropertyInfo[] fields = propHolder
+            PropertyInfo[] properties = propHolder
                 .GetType()
                 .GetProperties(BindingFlags.Public | BindingFlags.Instance);
-            foreach (PropertyInfo fi in fields)
+            foreach (PropertyInfo property in properties)
             {
-                if ((fi.MemberType == MemberTypes.Property) || (fi.MemberType == MemberTypes.Field))
+                if ((property.MemberType == MemberTypes.Property) || (property.MemberType == MemberTypes.Field))
                 {
-                    Type t = fi.PropertyType;
+                    Type t = property.PropertyType;
                     if (t.IsSimpleType() || t.IsSimpleNullableType())
                     {
-                        result.Add(fi.Name, fi.GetValue(propHolder)?.ToString());
+                        result.Add(property.Name, property.GetValue(propHolder)?.ToString());
                     }
                 }
             }
@@ -563,7 +563,7 @@ namespace ChromeleonDownloader
 
         private SortedDictionary<string, string> SequenceFields()
         {
-            var fields = publicProperties(Sequence);
+            var fields = PublicProperties(Sequence);
             // Dotted keys cannot clash with reflected property names, which never contain a dot.
             fields.Add("LastUpdate.StartTime", Sequence.LastUpdate.StartTime.ToString());
             fields.Add("LastUpdate.User.Name", Sequence.LastUpdate.User.Name);
@@ -572,7 +572,7 @@ namespace ChromeleonDownloader
 
         private SortedDictionary<string, string> InjectionFields()
         {
-            var fields = publicProperties(Injection);
+            var fields = PublicProperties(Injection);
             fields.Add("Number", InjectionNumber);
             fields.Add("LastUpdate.StartTime", Injection.LastUpdate.StartTime.ToString());
             return fields;

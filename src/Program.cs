@@ -277,8 +277,8 @@ namespace ChromeleonDownloader
             System.Windows.Forms.Application.EnableVisualStyles();
             System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
 
-            // wandererCmSdkScope needs to be instantiated before the first CM access (Cm.CmSdk.Logon)!
-            using (var wandererCmSdkScope = new CmSdkScope())
+            // cmSdkScope needs to be instantiated before the first CM access (Cm.CmSdk.Logon)!
+            using (var cmSdkScope = new CmSdkScope())
             {
                 Log.Information("CM7 SDK Scope initialized");
 

@@ -11,11 +11,11 @@ namespace ChromeleonDownloader
         public string ChannelName { get; private set; }
         public int PointCount { get; private set; }
 
-        public Trace(string detectorDevice, string label, string name, int pointCount)
+        public Trace(string detectorDevice, string label, string channelName, int pointCount)
         {
             this.DetectorDevice = detectorDevice;
             this.Label = label;
-            this.ChannelName = name;
+            this.ChannelName = channelName;
             this.PointCount = pointCount;
         }
         /// <summary>
