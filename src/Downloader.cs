@@ -151,7 +151,7 @@ namespace ChromeleonDownloader
 
         private string SavedFilesToXml()
         {
-            var s = string.Join(",\n", SavedFiles.Select(x => string.Format("{0}", x)));
+            var s = string.Join(",\n", SavedFiles);
             return "<ExportedFiles>\n" + s + "\n</ExportedFiles>";
         }
 
@@ -222,15 +222,14 @@ namespace ChromeleonDownloader
         /// </summary>
         private string EvaluateFormula(IInjection injection, string formulaText)
         {
-            var formulaEvaluation = injection;
-            if (formulaEvaluation == null)
+            if (injection == null)
             {
                 throw new Exception(
                     "Failed to get formulaEvaluation from injection " + injection.Url.AbsoluteUri
                 );
             }
 
-            return ((ISupportFormulaEvaluation)formulaEvaluation)
+            return ((ISupportFormulaEvaluation)injection)
                 .Evaluate(formulaText, ParserLocalization.Invariant)
                 .ToString()
                 .Replace("\"", "");
@@ -499,7 +498,7 @@ namespace ChromeleonDownloader
             }
             else
             {
-                Log.Information("No MS data found.", new FileInfo(injectionFilename).Name);
+                Log.Information("No MS data found.");
             }
         }
 

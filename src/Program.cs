@@ -27,11 +27,9 @@ namespace ChromeleonDownloader
             // company and product names.
             string logFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Application.CompanyName, Application.ProductName);
 
-            string logFilePath = "";
-
             // The trailing dash lets Serilog add the date to the file name for each daily file,
             // and only the last 31 files are kept.
-            logFilePath = Path.Combine(logFolderPath, Application.ProductName + "-.log");
+            string logFilePath = Path.Combine(logFolderPath, Application.ProductName + "-.log");
 
             var logFolder = new DirectoryInfo(logFolderPath);
 
@@ -261,7 +259,7 @@ namespace ChromeleonDownloader
             }
 
             // Failover if the Keychain utility is not present or fails: use credentials from the configuration file
-            Log.Information($"Using credentials from config");
+            Log.Information("Using credentials from config");
             username = config.UserCredentials.Username;
             password = config.UserCredentials.Password;
         }
